@@ -324,6 +324,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 {
                     logger.Log(ex, true);
                     pxeItem.AddIssue(ex.Message, true);
+                    ProcedureCountWithIssues++;
                     continue;
                 }
 
