@@ -1,4 +1,3 @@
-using AnalyzePxeProperties;
 using Xunit;
 
 namespace AnalyzePxeProperties.Tests;
@@ -6,7 +5,7 @@ public class InvalidCharactersTests
 {
     [Theory]
     [InlineData("1.0<beta", true)]
-    [InlineData("Fluke 5520A >", true)]
-    [InlineData("Fluke 5520A Rev 1.2", false)]
+    [InlineData("Calibrator >", true)]
+    [InlineData("Calibrator Rev 1.2", false)]
     public void FlagsOnlyCharactersOfTheSetting(string text, bool expected) => Assert.Equal(expected, text.ContainsInvalidCharacters());
 }
