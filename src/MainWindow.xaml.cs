@@ -327,12 +327,13 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                     ProcedureCountWithIssues++;
                     continue;
                 }
+                using var loadedPxe = pxe;
 
                 // Open project
                 logger.Log("Opening project file...");
                 // Failures from here on are not caught per item; they end the whole run through
-                // the outer catch.
-                var projMem = pxe.OpenMcProj();
+                // the outer catch, and the using declarations still release the package and stream.
+                using var projMem = pxe.OpenMcProj();
                 if (projMem is not null)
                 {
                     // Load project

@@ -69,8 +69,8 @@ namespace AnalyzePxeProperties
         }
 
         /// <summary>
-        /// Hidden still reserves the item's space in the list, unlike Collapsed.
+        /// Collapsed gives up the item's space, so a filtered list shows no gaps.
         /// </summary>
-        public void SetVisibility(bool visible) => ItemVisibility = visible ? Visibility.Visible : Visibility.Hidden;
+        public void SetVisibility(bool visible) => ItemVisibility = visible ? Visibility.Visible : Visibility.Collapsed;
     }
 }
