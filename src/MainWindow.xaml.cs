@@ -308,7 +308,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
                 // Counted before the item is processed, so the bar includes the item in progress:
                 // item 3 of 8 gives 37.5.
-                PercentComplete = (double)(++count) / (double)_selectedPxes.Count * 100;
+                PercentComplete = (double)++count / _selectedPxes.Count * 100;
                 pxeItem.ResetIssuesFound();
                 SelectedItem = pxeItem;
                 EventProcessing.WpfDoEvents();
