@@ -19,7 +19,7 @@ namespace AnalyzePxeProperties
         /// filter excludes items whose text still contains it.
         /// </summary>
         private List<string> _issuesFound = new() { "Not processed" };
-        private Brush _issueTextColor = new SolidColorBrush(Color.FromRgb(169, 169, 169));
+        private Brush _issueTextColor = new SolidColorBrush(Colors.DarkGray);
 
         public PxeItem(string path) => Path = path;
 
@@ -48,7 +48,7 @@ namespace AnalyzePxeProperties
             // Once red, the color stays red until ResetIssuesFound; a non-error message never
             // turns it back.
             if (isError)
-                IssueTextColor = new SolidColorBrush(Color.FromRgb(255, 0, 0));
+                IssueTextColor = new SolidColorBrush(Colors.Red);
 
             // The list is changed in place, so only the joined string is notified; bindings on
             // IssuesFound itself see no change.
@@ -60,7 +60,7 @@ namespace AnalyzePxeProperties
 
         public void ResetIssuesFound()
         {
-            IssueTextColor = new SolidColorBrush(Color.FromRgb(169, 169, 169));
+            IssueTextColor = new SolidColorBrush(Colors.DarkGray);
 
             _issuesFound.Clear();
 
