@@ -256,9 +256,9 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
             if (files is not null)
             {
-                foreach (string file in files)
+                foreach (string subFolder in files)
                 {
-                    foreach (var subDirFile in GetFiles(file, filter, recursive))
+                    foreach (var subDirFile in GetFiles(subFolder, filter, recursive))
                         yield return subDirFile;
                 }
             }
